@@ -62,7 +62,7 @@ namespace WindowsFormsApplication1
             watcher1.NotifyFilter = System.IO.NotifyFilters.LastWrite | System.IO.NotifyFilters.LastAccess | System.IO.NotifyFilters.CreationTime;
             watcher1.Changed     += new System.IO.FileSystemEventHandler(_CntlChanged);
             watcher1.EnableRaisingEvents = false;
-            CntlTimeStmp = System.IO.File.GetLastWriteTime( Path.Combine(PgbPath,"Cntl")).ToString();
+            CntlTimeStmp = System.IO.File.GetLastWriteTime( CntlFile).ToString();
 
             watcher2 = new FileSystemWatcher();
             watcher2.Path         = this.PgbPath;
@@ -99,7 +99,7 @@ namespace WindowsFormsApplication1
         /// kept.
         /// </summary>
         private void setPGBfolder( string ApPath){
-            PgbPath = Path.Combine(ApPath,"SW\\PageBuffers\\");
+            PgbPath = Path.Combine(ApPath,"SW/PageBuffers/");
             CntlFile= Path.Combine(ApPath,"SW\\PageBuffers\\CNTL");
             string conf =  Path.Combine(ApPath, "SW\\Config\\ConfigureRIP");
             string s;
@@ -117,7 +117,7 @@ namespace WindowsFormsApplication1
             s = s.Substring(13, s.Length - 14);
             s = s.Replace( '%', ':');
             if ( !Directory.Exists( s ))  return;
-            PgbPath = s.Replace("/","\\");
+            PgbPath = s.Replace('/', Path.DirectorySeparatorChar);
             CntlFile= Path.Combine(PgbPath,"CNTL");
         }
 
@@ -355,7 +355,7 @@ namespace WindowsFormsApplication1
             try{
             // CNTL changes are detected by comparing its last-write time on each tick. watcher1 is
             // created with events off.
-            string csts=System.IO.File.GetLastWriteTime( Path.Combine(PgbPath,"Cntl")).ToString();
+            string csts=System.IO.File.GetLastWriteTime( CntlFile).ToString();
                 if ( !CntlChanged )
                     if ( CntlTimeStmp != csts ){
                         CntlChanged = true;
