@@ -83,7 +83,7 @@ namespace WindowsFormsApplication1
                 System.IO.FileInfo fi = new FileInfo(LogFile);
                 // The log is rotated once it exceeds 1,000,000 bytes, keeping one previous copy.
                 if ( fi.Length>1000000 ){
-                    string OldFile = APath + @"DraveLor_old.log";
+                    string OldFile = Path.Combine(APath,"DraveLor_old.log");
                     if ( System.IO.File.Exists(OldFile) )  System.IO.File.Delete(OldFile);
                     System.IO.File.Move(LogFile,OldFile);
                 }
