@@ -25,7 +25,6 @@ namespace WindowsFormsApplication1
 
         public Form1Tests()
         {
-            // The folders stay, as Mono's watcher keeps watching a folder of the same name.
             Directory.CreateDirectory(Pgb);
             Directory.CreateDirectory(Path.GetDirectoryName(Flag));
             foreach (string file in Directory.GetFiles(Pgb)) File.Delete(file);
@@ -65,8 +64,8 @@ namespace WindowsFormsApplication1
             File.SetLastWriteTime(cntl, new DateTime(2026, 1, 1).AddMinutes(++Rewrites));
         }
 
-        // The RIP renames with rename(2); Mono's File.Move links and unlinks, which a watcher reports
-        // as a new and a deleted file.
+        // Renames as the RIP does. Mono's File.Move reaches a watcher as a new and a deleted file, not
+        // as a rename.
         [DllImport("libc")]
         static extern int rename(string from, string to);
 
@@ -229,6 +228,7 @@ namespace WindowsFormsApplication1
         [Fact]
         public void PgbPrefixLineNamesAnotherFolderOnlyWhenItExists()
         {
+            // The folder is what follows the line's 13-character head, up to the last character.
             string other = Path.Combine(Dir, "Other/");
             Config("PGBPrefix   (" + other + "none/)");
             Start();
