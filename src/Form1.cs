@@ -70,6 +70,7 @@ namespace WindowsFormsApplication1
             watcher2.NotifyFilter = System.IO.NotifyFilters.FileName;
             watcher2.Renamed      += new System.IO.RenamedEventHandler(_PgbAdded);
             watcher2.Deleted      += new System.IO.FileSystemEventHandler(_PgbDeleted);
+            watcher2.SynchronizingObject = this;
 
             watcher2.EnableRaisingEvents = true;
 
@@ -371,8 +372,8 @@ namespace WindowsFormsApplication1
                      
             }
 
-            // Watcher callbacks run off the UI thread and only queue paths in AdLst and DlLst. The
-            // lists are applied here, on the UI thread.
+            // Watcher callbacks are marshalled to the UI thread and only queue paths in AdLst and
+            // DlLst. The lists are applied here, so no callback runs while they are read or cleared.
             if ( AdLst.Count != 0) {
                 foreach(string s in AdLst){
                     _getPgbData(s);

@@ -69,6 +69,15 @@ namespace WindowsFormsApplication1
         [DllImport("libc")]
         static extern int rename(string from, string to);
 
+        // Plays the RIP from its own thread, a step every 2 ms, while the form's timer ticks.
+        static void Burst(Action<int> step)
+        {
+            Thread rip = new Thread(() => { for (int i = 16; i < 216; i++) { step(i); Thread.Sleep(2); } });
+            rip.Start();
+            Until(() => !rip.IsAlive);
+            Wait(1.5);
+        }
+
         static string[] Log()
         {
             return File.ReadAllLines(LogFile).Select(l => l.Substring(l.IndexOf('\t') + 1)).ToArray();
@@ -163,6 +172,13 @@ namespace WindowsFormsApplication1
             Assert.True(Until(() => Text("button1") == "OFF"));
             Assert.Contains("-1 1", Log());
             Assert.Equal("[Gloss] Booklet", Text("l_Curr"));
+
+            // A burst while the timer ticks: every buffer is added once, then removed.
+            for (int i = 16; i < 216; i++) Buffer(Pgb, i + ".tmp", "Job" + i, "Gloss");
+            Burst(i => rename(Pgb + i + ".tmp", Pgb + i.ToString("X8") + ".PGB"));
+            Assert.EndsWith(" 201", Log().Last(l => l.StartsWith("+")));
+            Burst(i => File.Delete(Pgb + i.ToString("X8") + ".PGB"));
+            Assert.EndsWith(" 1", Log().Last(l => l.StartsWith("-")));
         }
 
         // Job 4
