@@ -52,6 +52,7 @@ namespace WindowsFormsApplication1
             if ( !Directory.Exists( DtPath )){
                 MessageBox.Show("Not found "+DtPath);
                 this.Close();
+                return;
             }
             PreLdOFF = Path.Combine(DtPath,"PreloadOFF");
 
@@ -281,7 +282,8 @@ namespace WindowsFormsApplication1
         }
 
         /// <summary>
-        /// Reads the header of one page-buffer file up to the virtual selection line or "&gt;&gt;".
+        /// Reads the header of one page-buffer file up to the virtual selection line, "&gt;&gt;" or
+        /// the end of the file.
         /// The buffer is appended only if it has a virtual selection or its job name contains the
         /// stop marker. PgbNm, JobNm and Vmgzn must stay index-aligned, so all three are added
         /// together.
@@ -297,6 +299,7 @@ namespace WindowsFormsApplication1
                 {
                 string s;
                     while(true){
+                        if ( reader.EndOfStream ) break;
                         s = reader.ReadLine().Trim();
                         if ( s.Contains("/JobNameUTF8 (")) {
                             // Keeps the text between the 14-character "/JobNameUTF8 (" prefix and
