@@ -127,7 +127,7 @@ namespace WindowsFormsApplication1
         /// Deleting the PreloadOFF flag file is what enables preloading on the device. The log line
         /// is written only on a real change from off to on.
         /// </summary>
-        private void SetToOn_(){
+        private void SetToOn(){
             if ( PreloadOff ){
                 PreloadOff=false;
                 string s="ON:";
@@ -203,7 +203,7 @@ namespace WindowsFormsApplication1
             // A manual press leaves automatic mode, so the timer no longer overrides the choice.
             if ( AutoMode ) checkBox1.Checked=false;
             if ( PreloadOff == true ) {
-                SetToOn_();
+                SetToOn();
             }
             else {
                 SetToOff();
@@ -417,7 +417,7 @@ namespace WindowsFormsApplication1
                         // Preloading is on only when the current and next jobs share the same
                         // known virtual selection. With fewer than two jobs it is off.
                         if ( Vmgzn[1]!="---" && Vmgzn[0]==Vmgzn[1] ) {
-                            SetToOn_();
+                            SetToOn();
                         }else{
                             SetToOff();
                         }
