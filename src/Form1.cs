@@ -10,7 +10,7 @@ namespace WindowsFormsApplication1
 {
     public partial class Form1 : Form
     {
-        string PreLdOFF;
+        string PreloadOffFile;
         string PgbPath;
         string CntlFile;
         bool   AutoMode;
@@ -54,7 +54,7 @@ namespace WindowsFormsApplication1
                 this.Close();
                 return;
             }
-            PreLdOFF = Path.Combine(DtPath,"PreloadOFF");
+            PreloadOffFile = Path.Combine(DtPath,"PreloadOFF");
 
 
             watcher1 = new FileSystemWatcher();
@@ -137,7 +137,7 @@ namespace WindowsFormsApplication1
             button1.Text      = Msg_ON;
             button1.BackColor = SystemColors.GradientActiveCaption;
             try{
-                if ( File.Exists(PreLdOFF))  File.Delete(PreLdOFF);
+                if ( File.Exists(PreloadOffFile))  File.Delete(PreloadOffFile);
             }
             catch(Exception ex){                _toLog(ex.ToString());
             }
@@ -156,8 +156,8 @@ namespace WindowsFormsApplication1
             button1.BackColor = Color.PeachPuff;
 
             try{
-                if ( !File.Exists(PreLdOFF) ){
-                    FileStream fs = File.Create(PreLdOFF);
+                if ( !File.Exists(PreloadOffFile) ){
+                    FileStream fs = File.Create(PreloadOffFile);
                     fs.Close();
                 }
             }
@@ -345,10 +345,10 @@ namespace WindowsFormsApplication1
         private void Form1_FormClosed(object sender, FormClosedEventArgs e)
         {
             _toLog("Complete");
-            if ( File.Exists(PreLdOFF) ) 
+            if ( File.Exists(PreloadOffFile) ) 
             {
                 try{ 
-                    File.Delete(PreLdOFF);
+                    File.Delete(PreloadOffFile);
                 }catch{}
             }
         }
