@@ -17,8 +17,8 @@ namespace WindowsFormsApplication1
         bool   PreloadOff;
         bool   CntlChanged;
         string CntlTimeStmp;
-        FileSystemWatcher watcher1;
-        FileSystemWatcher watcher2;
+        FileSystemWatcher CntlWatcher;
+        FileSystemWatcher PgbWatcher;
         List<string> AdLst;
         List<string> DlLst; 
         List<string> JobNm;
@@ -57,23 +57,23 @@ namespace WindowsFormsApplication1
             PreloadOffFile = Path.Combine(DtPath,"PreloadOFF");
 
 
-            watcher1 = new FileSystemWatcher();
-            watcher1.Path         = this.PgbPath;
-            watcher1.Filter       = "CNTL";
-            watcher1.NotifyFilter = System.IO.NotifyFilters.LastWrite | System.IO.NotifyFilters.LastAccess | System.IO.NotifyFilters.CreationTime;
-            watcher1.Changed     += new System.IO.FileSystemEventHandler(_CntlChanged);
-            watcher1.EnableRaisingEvents = false;
+            CntlWatcher = new FileSystemWatcher();
+            CntlWatcher.Path         = this.PgbPath;
+            CntlWatcher.Filter       = "CNTL";
+            CntlWatcher.NotifyFilter = System.IO.NotifyFilters.LastWrite | System.IO.NotifyFilters.LastAccess | System.IO.NotifyFilters.CreationTime;
+            CntlWatcher.Changed     += new System.IO.FileSystemEventHandler(_CntlChanged);
+            CntlWatcher.EnableRaisingEvents = false;
             CntlTimeStmp = System.IO.File.GetLastWriteTime( CntlFile).ToString();
 
-            watcher2 = new FileSystemWatcher();
-            watcher2.Path         = this.PgbPath;
-            watcher2.Filter       = "*.PGB";
-            watcher2.NotifyFilter = System.IO.NotifyFilters.FileName;
-            watcher2.Renamed      += new System.IO.RenamedEventHandler(_PgbAdded);
-            watcher2.Deleted      += new System.IO.FileSystemEventHandler(_PgbDeleted);
-            watcher2.SynchronizingObject = this;
+            PgbWatcher = new FileSystemWatcher();
+            PgbWatcher.Path         = this.PgbPath;
+            PgbWatcher.Filter       = "*.PGB";
+            PgbWatcher.NotifyFilter = System.IO.NotifyFilters.FileName;
+            PgbWatcher.Renamed      += new System.IO.RenamedEventHandler(_PgbAdded);
+            PgbWatcher.Deleted      += new System.IO.FileSystemEventHandler(_PgbDeleted);
+            PgbWatcher.SynchronizingObject = this;
 
-            watcher2.EnableRaisingEvents = true;
+            PgbWatcher.EnableRaisingEvents = true;
 
             this.AutoMode     = true; this.CntlChanged = true;
             this.StartPosition= FormStartPosition.Manual;
@@ -357,7 +357,7 @@ namespace WindowsFormsApplication1
         {
 
             try{
-            // CNTL changes are detected by comparing its last-write time on each tick. watcher1 is
+            // CNTL changes are detected by comparing its last-write time on each tick. CntlWatcher is
             // created with events off.
             string csts=System.IO.File.GetLastWriteTime( CntlFile).ToString();
                 if ( !CntlChanged )
