@@ -262,19 +262,18 @@ namespace WindowsFormsApplication1
                     while(true){
                         s=reader.ReadLine().Trim();
                         if ( s=="]"   ) break;
-                        int    i = 0;
                         string Fname = "";
                         try{  
                             // A line that does not parse leaves Fname empty. _getPgbData then
                             // finds no such file and skips it.
-                            i=Int32.Parse(s);   Fname =PgbPath + i.ToString("X8")+".PGB";
+                            Fname =PgbPath + Int32.Parse(s).ToString("X8")+".PGB";
                         }catch{}
                         _getPgbData(Fname);
                     }
                 }
             }
             catch ( Exception e){
-               _toLog(e.Message.ToString() );
+               _toLog(e.Message );
                return false;
             }
             return true;
@@ -330,9 +329,8 @@ namespace WindowsFormsApplication1
 
         private void _toLog( string s){
             try{
-                DateTime dt = DateTime.Now;
                 StreamWriter sw = new StreamWriter(LogFile,true);
-                sw.WriteLine(dt.ToString("MM/dd HH:mm:ss")+"\t"+s);
+                sw.WriteLine(DateTime.Now.ToString("MM/dd HH:mm:ss")+"\t"+s);
                 sw.Close();
             }catch{}
         }
