@@ -120,7 +120,6 @@ namespace WindowsFormsApplication1
             ((Button)form.Controls["button1"]).PerformClick();
         }
 
-        // Job 1
         [Fact]
         public void StartUpSitsBottomLeftWithTitleBarButtonsHiddenAndLogsItsStart()
         {
@@ -132,7 +131,6 @@ namespace WindowsFormsApplication1
             Assert.Equal("Preloading", Text("label1"));
         }
 
-        // Job 2
         [Fact]
         public void AutoModeTurnsPreloadingOnForTheSameSelectionAndOffForAnother()
         {
@@ -155,7 +153,6 @@ namespace WindowsFormsApplication1
             Assert.Contains("ON:Gloss : Poster/Leaflet", Log());
         }
 
-        // Job 3
         [Fact]
         public void RenamedBufferIsAddedAndDeletedBufferRemoved()
         {
@@ -181,7 +178,6 @@ namespace WindowsFormsApplication1
             Assert.EndsWith(" 1", Log().Last(l => l.StartsWith("-")));
         }
 
-        // Job 4
         [Fact]
         public void ButtonTogglesAtOnceAndLeavesAutoMode()
         {
@@ -198,7 +194,6 @@ namespace WindowsFormsApplication1
             Assert.False(File.Exists(Flag));
         }
 
-        // Job 5
         [Fact]
         public void TickingAutoModeRereadsCntlAndUntickingStopsTheTimer()
         {
@@ -217,7 +212,6 @@ namespace WindowsFormsApplication1
             Assert.Equal("[Gloss] Poster", Text("l_Next"));
         }
 
-        // Job 6
         [Fact]
         public void ClickOnTheFormShowsAndHidesTitleBarButtons()
         {
@@ -229,7 +223,6 @@ namespace WindowsFormsApplication1
             Assert.False(form.ControlBox);
         }
 
-        // Job 7
         [Fact]
         public void ClosingLogsCompleteAndRemovesPreloadOff()
         {
